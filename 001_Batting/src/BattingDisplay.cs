@@ -106,7 +106,7 @@ namespace Batting
             });
         }
 
-        private static IEnumerable<Point3d> Points(Curve curve)
+        internal static IEnumerable<Point3d> Points(Curve curve)
         {
             // A polyline is drawn at its own points, which is exact.
             if (curve.TryGetPolyline(out var polyline)) return polyline;
