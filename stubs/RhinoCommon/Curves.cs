@@ -85,7 +85,9 @@ namespace Rhino.Geometry
             double size = far.DistanceTo(origin);
             if (normal.Length <= 1e-9 * size * size || !normal.Unitize()) return false;
             if (points.Any(p => Math.Abs((p - origin) * normal) > 1e-9 * Math.Max(1, size))) return false;
-            plane = new Plane(origin, normal);
+            // The normal is turned so that the curve runs anticlockwise about it, as Newell's sum says.
+            var turning = points.Zip(points.Skip(1).Append(points[0]), (p, q) => Vector3d.CrossProduct(p - origin, q - origin)).Aggregate(new Vector3d(), (a, b) => a + b);
+            plane = new Plane(origin, turning * normal < 0 ? -normal : normal);
             return true;
         }
 
