@@ -85,7 +85,10 @@ namespace Tests
         public void TheCornersOfAnLShapedPolyline()
         {
             var l = Polyline(0, 0, 10, 0, 10, 10);
-            Assert.Single(BattingPattern.Create(l, 2, Z, new BattingStyle()));
+            // Fan sweeps round the outside of the corner, within the band.
+            var fan = Points(BattingPattern.Create(l, 2, Z, new BattingStyle())).Where(p => p.X > 10 && p.Y < 0).ToList();
+            Assert.NotEmpty(fan);
+            Assert.All(fan, p => Assert.InRange(p.DistanceTo(new Point3d(10, 0, 0)), 0, 1 + 1e-9));
 
             var butt = BattingPattern.Create(l, 2, Z, new BattingStyle { Corners = Corners.Butt }).Select(c => Points([c])).ToList();
             Assert.Equal(2, butt.Count);
