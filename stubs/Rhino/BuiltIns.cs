@@ -215,11 +215,11 @@ namespace RhinoApplication
         private static Result Solve(RhinoDoc doc)
         {
             string name = Name("Component");
-            var type = Program.Loaded.SelectMany(assembly => assembly.GetTypes())
+            var component = Program.Loaded.SelectMany(assembly => assembly.GetTypes())
                 .Where(t => !t.IsAbstract && typeof(GH_Component).IsAssignableFrom(t))
-                .FirstOrDefault(t => Activator.CreateInstance(t) is GH_Component c && (RhinoApp.Is(c.Name, name) || RhinoApp.Is(c.NickName, name)));
-            if (type == null) return Result.Cancel;
-            var component = (GH_Component)Activator.CreateInstance(type);
+                .Select(t => (GH_Component)Activator.CreateInstance(t))
+                .FirstOrDefault(c => RhinoApp.Is(c.Name, name) || RhinoApp.Is(c.NickName, name));
+            if (component == null) return Result.Cancel;
             var data = new List<object>[component.Inputs.Count];
             for (int i = 0; i < data.Length; i++)
             {
