@@ -26,7 +26,7 @@ namespace BattingGH
         /// </summary>
         public static Bitmap Get(string name)
         {
-            using Stream stream = typeof(Icons).Assembly
+            Stream stream = typeof(Icons).Assembly
                 .GetManifestResourceStream($"BattingGH.Icons.{name}.png");
             return new Bitmap(stream);
         }
