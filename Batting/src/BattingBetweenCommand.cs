@@ -61,8 +61,8 @@ namespace Batting {
             Vector3d axis = view?.ActiveViewport.ConstructionPlane().ZAxis ?? Vector3d.ZAxis;
 
             // Width 0 is passed because the second curve sets the thickness.
-            var updatedBattings = BattingData.Build(firstCurve, secondCurve, 0, BattingPattern.Axis(firstCurve, secondCurve, axis), style.Style);
-            BattingInput.Place(doc, getObj.Object(0).Object(), updatedBattings, deleteInput.CurrentValue);
+            var batting = BattingData.Build(firstCurve, secondCurve, 0, BattingPattern.Axis(firstCurve, secondCurve, axis), style.Style);
+            BattingInput.Place(doc, getObj.Object(0).Object(), batting, deleteInput.CurrentValue);
             // Place only replaces the first curve, so the second is deleted here when DeleteInput
             // is on.
             if(deleteInput.CurrentValue) doc.Objects.Delete(getObj.Object(1).Object(), true);

@@ -40,7 +40,7 @@ namespace Batting {
                 int widthIndex = getPoint.AddOption("Width", BattingInput.Format(width));
                 style.AddTo(getPoint);
                 int closeIndex = points.Count >= 3 ? getPoint.AddOption("Close") : -1;
-                int undo = points.Count >= 1 ? getPoint.AddOption("Undo") : -1;
+                int undoIndex = points.Count >= 1 ? getPoint.AddOption("Undo") : -1;
 
                 if(points.Count > 0) {
                     getPoint.SetBasePoint(points[points.Count - 1], true);
@@ -84,7 +84,7 @@ namespace Batting {
                     } else if(option == closeIndex) {
                         close = true;
                         break;
-                    } else if(option == undo) {
+                    } else if(option == undoIndex) {
                         points.RemoveAt(points.Count - 1);
                     }
                 } else {

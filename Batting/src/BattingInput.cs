@@ -91,17 +91,17 @@ namespace Batting {
                 if(getPoint.Result() != GetResult.Point) return Result.Cancel;
 
                 var startPoint = getPoint.Point();
-                var getPoint1 = new GetPoint();
-                getPoint1.SetCommandPrompt("Second point of width");
-                getPoint1.SetBasePoint(startPoint, true);
-                getPoint1.DrawLineFromPoint(startPoint, true);
-                if(getPoint1.Get() != GetResult.Point) return Result.Cancel;
+                var getSecondPoint = new GetPoint();
+                getSecondPoint.SetCommandPrompt("Second point of width");
+                getSecondPoint.SetBasePoint(startPoint, true);
+                getSecondPoint.DrawLineFromPoint(startPoint, true);
+                if(getSecondPoint.Get() != GetResult.Point) return Result.Cancel;
 
-                var result = startPoint.DistanceTo(getPoint1.Point());
+                var distance = startPoint.DistanceTo(getSecondPoint.Point());
                 // Two points within tolerance of each other give no width, so the prompt starts
                 // again.
-                if(result > doc.ModelAbsoluteTolerance) {
-                    width = result;
+                if(distance > doc.ModelAbsoluteTolerance) {
+                    width = distance;
                     return Result.Success;
                 }
             }

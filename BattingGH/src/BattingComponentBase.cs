@@ -142,9 +142,9 @@ namespace BattingGH
             {
                 // Each group gets its own attribute copy with a cleared id, so the objects added
                 // never reuse one id.
-                ObjectAttributes a = att?.Duplicate() ?? doc.CreateDefaultAttributes();
-                a.ObjectId = Guid.Empty;
-                obj_ids.AddRange(BattingSet.Add(doc, generate(), a));
+                ObjectAttributes attributes = att?.Duplicate() ?? doc.CreateDefaultAttributes();
+                attributes.ObjectId = Guid.Empty;
+                obj_ids.AddRange(BattingSet.Add(doc, generate(), attributes));
             }
             doc.Views.Redraw();
         }
