@@ -19,12 +19,11 @@ namespace Batting {
                 batting.GripsOn = false;
 
                 var data = BattingData.From(batting.Geometry);
-                foreach(var baseCurve in new[] { data.Base, data.Other }) {
-                    if(baseCurve == null) continue;
+                foreach(var curve in new[] { data.Base, data.Other }) {
+                    if(curve == null) continue;
                     // A copy is added so the batting's stored curve is not shared with the new
                     // object.
-                    var curving = baseCurve.DuplicateCurve();
-                    doc.Objects.Select(doc.Objects.AddCurve(curving));
+                    doc.Objects.Select(doc.Objects.AddCurve(curve.DuplicateCurve()));
                 }
             }
 

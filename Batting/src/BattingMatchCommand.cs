@@ -36,7 +36,7 @@ namespace Batting {
                 var targetData = BattingData.From(target.Geometry);
                 // A null width keeps the target's own width; width is only copied when neither
                 // side is between-curve batting.
-                double? width = data.IsBetween || targetData.IsBetween ? (double?)null : data.Width;
+                double? width = data.IsBetween || targetData.IsBetween ? null : data.Width;
                 BattingSet.Replace(target, targetData.Rebuild(
                     width: width,
                     style: data.Style), true);

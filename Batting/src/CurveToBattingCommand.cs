@@ -52,7 +52,7 @@ namespace Batting {
                 Vector3d axis = baseCurve.IsLinear() || !baseCurve.TryGetPlane(out plane)
                     ? defaultAxis : plane.ZAxis;
 
-                var batting = BattingData.Build(baseCurve, null, width, axis, style.Style).ToList();
+                var batting = BattingData.Build(baseCurve, null, width, axis, style.Style);
                 BattingInput.Place(doc, objRef.Object(), batting, deleteInput.CurrentValue);
             }
 

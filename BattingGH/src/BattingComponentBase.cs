@@ -74,7 +74,7 @@ namespace BattingGH
                 Corners = Enum.IsDefined(typeof(Corners), corner)
                     ? (Corners)corner : Corners.Fan,
                 Alignment = Enum.IsDefined(typeof(Alignment), alignment)
-                    ? (Alignment)alignment : Batting.Alignment.Centre
+                    ? (Alignment)alignment : Alignment.Centre
             };
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using Grasshopper.Kernel;
 
 namespace BattingGH
@@ -26,9 +25,8 @@ namespace BattingGH
         /// </summary>
         public static Bitmap Get(string name)
         {
-            Stream stream = typeof(Icons).Assembly
-                .GetManifestResourceStream($"BattingGH.Icons.{name}.png");
-            return new Bitmap(stream);
+            return new Bitmap(typeof(Icons).Assembly
+                .GetManifestResourceStream($"BattingGH.Icons.{name}.png"));
         }
     }
 }
